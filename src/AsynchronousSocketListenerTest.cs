@@ -50,7 +50,7 @@ namespace NetworkAttack.VirtualServer
             reelServerIpAddress = reelServerIpAddressValue;
             reelServerPort = reelServerPortValue;
 
-            mainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, ProtocolType.IP);
+            mainSocket = new Socket(AddressFamily.InterNetwork, SocketType.Raw, OperatingSystem.IsWindows() ? ProtocolType.IP : ProtocolType.Tcp);  // Linux sees every TCP packet through a raw TCP socket
             listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             //Bind to local IP Address...
@@ -70,7 +70,8 @@ namespace NetworkAttack.VirtualServer
 
             //Socket.IOControl is analogous to the WSAIoctl method of Winsock 2
             // http://msdn2.microsoft.com/en-us/library/system.net.sockets.socket.ioctl.aspx
-            mainSocket.IOControl(IOControlCode.ReceiveAll, byTrue, byOut);
+            if (OperatingSystem.IsWindows())
+                mainSocket.IOControl(IOControlCode.ReceiveAll, byTrue, byOut);
             //<<<<<<<<<<Started the Socket that will read all packets
 
             //Start receiving...           
