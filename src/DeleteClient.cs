@@ -10,8 +10,8 @@ namespace NetworkAttack.VirtualServer
     public class DeleteClient
     {
         public static DataTable clientList = new DataTable();
-        public static string clientIpAddress = "";
-        public static string port = "";
+        public string clientIpAddress = "";
+        public string port = "";
 
         public DeleteClient(DataTable clientListT, string clientIpAddressT, string portT)
         {
@@ -49,7 +49,7 @@ namespace NetworkAttack.VirtualServer
                 foreach (DataRow r in drs)
                 {
                     Console.ForegroundColor = ConsoleColor.Yellow;
-                    Console.WriteLine("{2} - [{0}:{1}] - REMOVED", clientIpAddress, portTemp, DateTime.Now);
+                    Console.WriteLine("{2} - [{0}:{1}] - REMOVED", ipAddressTemp, portTemp, DateTime.Now);
 
                     clientList.Rows.Remove(r);
 
